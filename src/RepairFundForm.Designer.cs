@@ -26,6 +26,8 @@ namespace cydevel
         private bool activated = false;
 
         private IContainer components = null;
+
+        internal const string SPOSOB_REMONT_query = @"select * from M_SPOSOB_REMONT where COALESCE(excluded,0) <> 1 order by NAME";
         
         public RepairFundForm()
         {
@@ -43,7 +45,7 @@ namespace cydevel
 
             DataTable dt = null;
             string sql = string.Empty;
-            sql = @"select * from M_SPOSOB_REMONT where COALESCE(excluded,0) <> 1 order by NAME";
+            sql = SPOSOB_REMONT_query;
             try
             {
                 dt = new work_with_oledb().ExecSQL_query(sql);
@@ -164,7 +166,12 @@ namespace cydevel
             "2022",
             "2023",
             "2024",
-            "2025"});
+            "2025",
+            "2026",
+            "2027",
+            "2028",
+            "2029",
+            "2030"});
             this.comboBox2.Location = new Point(141, 283);
             this.comboBox2.Name = "comboBox2";
             this.comboBox2.Size = new Size(62, 21);
@@ -602,7 +609,7 @@ namespace cydevel
                 hssfworkbook.Write(fileWrite);
                 fileWrite.Close();
 
-                Process.Start(Path.GetDirectoryName(Application.ExecutablePath) + "\\reports\\" + sr);
+                Process.Start("xdg-open", "\"" + (Path.GetDirectoryName(Application.ExecutablePath) + "\\reports\\" + sr).Replace('\\', '/') + "\"");
 
 
 

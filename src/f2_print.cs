@@ -8,6 +8,8 @@ using System.Windows.Forms;
 using System.IO;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
+using BorderStyle = NPOI.SS.UserModel.BorderStyle;
+using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
 namespace cydevel
 {
     class f2_print
@@ -280,7 +282,7 @@ namespace cydevel
                 workbook.Write(file2);
                 file2.Close();
                 // This opens the saved file with whatever program the shell has for .xls files.
-                System.Diagnostics.Process.Start(Path.GetDirectoryName(Application.ExecutablePath) + "\\reports\\" + fn);
+                System.Diagnostics.Process.Start("xdg-open", "\"" + (Path.GetDirectoryName(Application.ExecutablePath) + "\\reports\\" + fn).Replace('\\', '/') + "\"");
             }
             catch (Exception ex)
             {

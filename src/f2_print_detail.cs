@@ -514,7 +514,7 @@ namespace cydevel
                 file.Close();
 
                 // Opens the written file with the program associated with .xls.
-                Process.Start(Path.GetDirectoryName(Application.ExecutablePath) + "\\reports\\" + outfn);
+                Process.Start("xdg-open", "\"" + (Path.GetDirectoryName(Application.ExecutablePath) + "\\reports\\" + outfn).Replace('\\', '/') + "\"");
             }
             catch (Exception exc)
             {

@@ -140,28 +140,28 @@ namespace cydevel
 
 
             ICellStyle style1 = templateWorkbook.CreateCellStyle();//Create new style
-            style1.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-            style1.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-            style1.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-            style1.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
-            style1.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-            style1.VerticalAlignment = VerticalAlignment.CENTER;
+            style1.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+            style1.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+            style1.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+            style1.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
+            style1.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            style1.VerticalAlignment = VerticalAlignment.Center;
             style1.WrapText = true;
             style1.SetFont(FONT);
 
             IFont font2 = templateWorkbook.CreateFont();
             font2.FontHeightInPoints = 10; //размер в pt
             font2.FontName = "Arial";
-            font2.Boldweight = (short)FontBoldWeight.BOLD;
+            font2.Boldweight = (short)FontBoldWeight.Bold;
 
 
             ICellStyle style2 = templateWorkbook.CreateCellStyle();//Create new style
-            style2.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-            style2.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-            style2.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-            style2.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
-            style2.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-            style2.VerticalAlignment = VerticalAlignment.CENTER;
+            style2.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+            style2.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+            style2.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+            style2.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
+            style2.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            style2.VerticalAlignment = VerticalAlignment.Center;
             style2.WrapText = true;
             style2.SetFont(font2);
 
@@ -467,7 +467,7 @@ namespace cydevel
                 _FS2.Close();
 
                 // Opens the saved file with the program associated with .xls.
-                Process.Start(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + @"\reports\" + FileName);
+                Process.Start("xdg-open", "\"" + (System.IO.Path.GetDirectoryName(Application.ExecutablePath) + @"\reports\" + FileName).Replace('\\', '/') + "\"");
             }
             catch(Exception ex) {
                 MessageBox.Show(ex.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -1,0 +1,48 @@
+-- Test data: two districts (one with two sub-districts, one with a single sub-district of its own
+-- name), buildings with special accounts of two methods, money rows over several months.
+INSERT INTO M_SPOSOB_REMONT (M_SPOSOB_REMONTID, NAME, GROUP_COD, EXCLUDED) VALUES
+ (1, 'Региональный оператор', 1, NULL), (2, 'Спецсчет', 2, 0), (3, 'Исключенный', 3, 1);
+INSERT INTO M_MO (M_MOID, NAME) VALUES (1, 'Андроповский район'), (2, 'Ставрополь');
+INSERT INTO M_ADM (M_ADMID, M_MOID, NAME) VALUES (1, 1, 'Курсавка'), (2, 1, 'Солуно-Дмитриевское'), (3, 2, 'Ставрополь');
+INSERT INTO M_NASPUNKT_TYPE (M_NASPUNKT_TYPEID, NAME) VALUES (1, 'с.');
+INSERT INTO M_NASPUNKT (M_NASPUNKTID, M_NASPUNKT_TYPEID, NAME) VALUES (1, 1, 'Курсавка');
+INSERT INTO M_ULICA_TYPE (M_ULICA_TYPEID, NAME) VALUES (1, 'ул.');
+INSERT INTO O_MKD (O_MKDID, M_MOID, M_ADMID, M_NASPUNKTID, M_ULICA_TYPEID, ULICA_NAME, DOM_NUMBER, DOM_SQUARE, MKD_LIC_NUMBER, COD_BARS) VALUES
+ (1, 1, 1, 1, 1, 'Ленина', '1', 100.50, 101, 1001),
+ (2, 1, 1, 1, 1, 'Ленина', '2', 200.00, 102, 1002),
+ (3, 1, 1, 1, 1, 'Ленина', '3', 300.00, 100001, 1003),
+ (4, 1, 2, 1, 1, 'Садовая', '4', 400.00, 104, 0),
+ (5, 1, 2, 1, 1, 'Садовая', '5', 500.00, 105, 1005),
+ (6, 2, 3, NULL, 1, 'Мира', '6', 150.00, 106, 1006),
+ (7, 2, 3, NULL, 1, 'Мира', '7', 700.00, 107, 1007),
+ (8, 1, 1, 1, 1, 'Мира', '8', 800.00, 108, NULL);
+INSERT INTO M_SPECACCOUNT_OWNER_PROPERTY (M_SPECACCOUNT_OWNER_PROPERTYID, SHORT_NAME) VALUES (1, 'НО'), (2, 'ТСЖ');
+INSERT INTO M_SPECACCOUNT_OWNER (M_SPECACCOUNT_OWNERID, M_SPECACCOUNT_OWNER_PROPERTYID, NAME) VALUES (1, 1, 'Фонд капремонта'), (2, 2, 'Мира 8');
+INSERT INTO O_SPECACCOUNT (O_SPECACCOUNTID, O_MKDID, M_SPOSOB_REMONTID, M_SPECACCOUNT_OWNERID, PERIOD_BEGIN, PERIOD_END, IS_DELETED) VALUES
+ (1, 1, 1, 1, '01.01.2020', NULL, NULL),
+ (2, 2, 2, 1, '01.01.2020', NULL, NULL),
+ (3, 3, 1, 1, '01.01.2020', NULL, NULL),
+ (4, 4, 1, 1, '01.01.2020', NULL, NULL),
+ (5, 5, 1, 1, '01.01.2020', '29.02.2024', NULL),
+ (6, 6, 1, 1, '01.01.2020', NULL, NULL),
+ (7, 7, 3, 1, '01.01.2020', NULL, NULL),
+ (8, 8, 1, 1, '01.01.2023', '31.12.2023', NULL),
+ (9, 8, 2, 2, '01.01.2024', NULL, NULL),
+ (10, 8, 2, 2, '01.01.2020', NULL, 1);
+INSERT INTO O_SPECACCOUNT_VZNOS (O_SPECACCOUNT_VZNOSID, O_SPECACCOUNTID, TYPE_VZNOS, MONTH_VZNOS_VALUE, PERIOD_BEGIN, PERIOD_END) VALUES
+ (1, 8, 0, 7.50, '01.01.2023', NULL), (2, 9, 1, 8.25, '01.01.2024', NULL);
+INSERT INTO M_BANK (M_BANKID, NAME, BIK) VALUES (1, 'Ставропольское отделение', '040702615');
+INSERT INTO O_BANK_INFO (O_BANK_INFOID, M_BANKID) VALUES (1, 1);
+INSERT INTO O_MONEY (O_MONEYID, O_SPECACCOUNTID, O_BANK_INFOID, ACTUAL_YEAR, ACTUAL_MONTH, NACH_PO_PLANU, NACH_PO_FACTU, FACT_POSTUPL, DOHOD_CORRETION, ISRASHOD, RASHOD_CORRETION) VALUES
+ (1, 1, 1, 2024, 1, 100, 100, 80, 0, 0, 0), (2, 1, 1, 2024, 2, 100, 100, 80, 5, 0, 0),
+ (3, 1, 1, 2024, 3, 100, 100, 80, 0, 0, 0), (4, 1, 1, 2024, 4, 100, 100, 80, 0, 0, 0),
+ (5, 2, NULL, 2024, 1, 200, 200, 150, 0, 0, 0), (6, 2, NULL, 2024, 2, 200, 200, 150, 0, 0, 0),
+ (7, 2, NULL, 2024, 3, 200, 200, 150, 0, 0, 0), (8, 2, NULL, 2024, 4, 200, 200, 200, 0, 0, 0),
+ (9, 3, NULL, 2024, 3, 50, 50, 50, 0, 0, 0), (10, 4, NULL, 2024, 3, 70, 70, 70, 0, 0, 0),
+ (11, 5, NULL, 2024, 1, 40, 40, 40, 0, 0, 0), (12, 5, NULL, 2024, 2, 40, 40, 40, 0, 0, 0),
+ (13, 6, NULL, 2024, 1, 60, 60, 30, 0, 0, 0), (14, 6, NULL, 2024, 2, 60, 60, 30, 0, 0, 0),
+ (15, 6, NULL, 2024, 3, 60, 60, 30, 0, 0, 0), (16, 7, NULL, 2024, 3, 10, 10, 10, 0, 10, 0),
+ (17, 8, NULL, 2023, 10, 100, 100, 90, 1, 20, 2), (18, 8, NULL, 2023, 11, 100, 100, 90, 1, 20, 2),
+ (19, 8, NULL, 2023, 12, 100, 100, 90, 1, 20, 2),
+ (20, 9, NULL, 2024, 1, 120, 120, 100, 0, 0, 0), (21, 9, NULL, 2024, 2, 120, 110, 100, 0, 10, 0),
+ (22, 9, NULL, 2024, 3, 120, 120, 100, 0, 0, 0), (23, 9, NULL, 2024, 4, 120, 120, 100, 0, 0, 0);
