@@ -9,7 +9,6 @@ mode=${1:-}
 shift || true
 case "$mode" in test|start) ;; *) echo "usage: ./run.sh test | ./run.sh start [ARGS]" >&2; exit 2 ;; esac
 
-export LANG=ru_RU.UTF-8 MONO_IOMAP=all DOTNET_CLI_UI_LANGUAGE=en DOTNET_NOLOGO=1 DOTNET_CLI_TELEMETRY_OPTOUT=1
 sudo=""
 [ "$(id -u)" = 0 ] || sudo=sudo
 as_postgres() { $sudo su postgres -c "$1"; }
@@ -20,6 +19,7 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -q $packages
 fi
 locale -a | grep -qx 'ru_RU.utf8' || $sudo localedef -i ru_RU -f UTF-8 ru_RU.UTF-8
+export LANG=ru_RU.UTF-8 MONO_IOMAP=all DOTNET_CLI_UI_LANGUAGE=en DOTNET_NOLOGO=1 DOTNET_CLI_TELEMETRY_OPTOUT=1
 
 pids=()
 pg_started=""

@@ -6,7 +6,8 @@
 //   dotnet SqlServerStandIn.dll [--port 14330] [--pg "Host=127.0.0.1;Username=fkr;Password=fkr"] [--schema FILE]
 //
 // --pg is the PostgreSQL connection string; the database is the one the client logs in to
-// (Initial Catalog). --schema runs a T-SQL file through the same path before listening.
+// (Initial Catalog, else fkr). --schema runs a T-SQL file on fkr through the same path before
+// listening.
 using System.Net;
 using System.Net.Sockets;
 using System.Numerics;
@@ -18,11 +19,12 @@ namespace SqlServerStandIn;
 static class Program
 {
     static string PgConnectionString = "Host=127.0.0.1;Username=fkr;Password=fkr";
+    const string DefaultDatabase = "fkr";
 
     static int Main(string[] args)
     {
         int port = 14330;
-        string schema = null, database = "fkr";
+        string schema = null;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             switch (args[i])
@@ -30,13 +32,12 @@ static class Program
                 case "--port": port = int.Parse(args[i + 1]); break;
                 case "--pg": PgConnectionString = args[i + 1]; break;
                 case "--schema": schema = args[i + 1]; break;
-                case "--database": database = args[i + 1]; break;
                 default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
             }
         }
         if (schema != null)
         {
-            using var conn = Open(database);
+            using var conn = Open(DefaultDatabase);
             using var cmd = new NpgsqlCommand(TSql.ToPostgres(File.ReadAllText(schema)), conn);
             cmd.ExecuteNonQuery();
         }
@@ -88,7 +89,7 @@ static class Program
                         break;
                     case 0x10: // LOGIN7: the database name is at offset 68
                         int offset = BitConverter.ToUInt16(data, 68), length = BitConverter.ToUInt16(data, 70);
-                        string database = length > 0 ? Encoding.Unicode.GetString(data, offset, length * 2) : "fkr";
+                        string database = length > 0 ? Encoding.Unicode.GetString(data, offset, length * 2) : DefaultDatabase;
                         pg = Open(database);
                         reply.LoginAck();
                         reply.Done(0, 0);

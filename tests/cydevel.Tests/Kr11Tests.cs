@@ -43,7 +43,7 @@ namespace cydevel.Tests
             Assert.Equal(DateTime.Now.Month - 1, month.SelectedIndex);
             Assert.Equal(DateTime.Now.Year.ToString(), year.SelectedItem);
             all.Checked = false;
-            Assert.Equal(0, methods.CheckedItems.Count);
+            Assert.Empty(methods.CheckedItems);
             all.Checked = true;
             Assert.Equal(2, methods.CheckedItems.Count);
 
