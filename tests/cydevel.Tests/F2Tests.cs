@@ -10,16 +10,13 @@ namespace cydevel.Tests
     {
         public F2Tests() { Reset(); }
 
+        static readonly int[] columns = { 0, 1, 2, 3, 4, 5 };
+
         static readonly object[] Andropovsky = { "Андроповский район", "2", 300.5, 900.0, 695.0, 77.22 };
         static readonly object[] Kursavka = { "Курсавка", "2", 300.5, 900.0, 695.0, 77.22 };
         static readonly object[] Soluno = { "Солуно-Дмитриевское", "0", 0.0, 0.0, 0.0, 0.0 };
         static readonly object[] Stavropol = { "Ставрополь", "1", 150.0, 180.0, 90.0, 50.0 };
         static readonly object[] Total = { "Итого", "3", 450.5, 1080.0, 785.0, 72.69 };
-
-        static List<object[]> Rows(ISheet sheet)
-        {
-            return Enumerable.Range(4, sheet.LastRowNum - 3).Select(r => Row(sheet, r, 0, 1, 2, 3, 4, 5)).ToList();
-        }
 
         [Fact]
         public void F2_writes_district_subtotals_sub_districts_and_total()
@@ -29,7 +26,7 @@ namespace cydevel.Tests
             ISheet sheet = Report("f2__");
             Assert.Equal("Региональный оператор,Спецсчет", sheet.GetRow(1).GetCell(0).StringCellValue);
             Assert.Equal("на дату : 01.04.2024", sheet.GetRow(2).GetCell(0).StringCellValue);
-            Assert.Equal(new List<object[]> { Andropovsky, Kursavka, Soluno, Stavropol, Total }, Rows(sheet));
+            Assert.Equal(new List<object[]> { Andropovsky, Kursavka, Soluno, Stavropol, Total }, Rows(sheet, columns));
             Assert.Equal(new[] { true, false, false, true, true }, Enumerable.Range(4, 5).Select(r => IsBold(sheet, r)));
         }
 
@@ -39,7 +36,7 @@ namespace cydevel.Tests
             Program.Main(new[] { "f2_detail", "3", "2024", "0", "1", "2" });
 
             ISheet sheet = Report("f2__detail_");
-            List<object[]> rows = Rows(sheet);
+            List<object[]> rows = Rows(sheet, columns);
             Assert.Equal(8, rows.Count);
             Assert.Equal(Andropovsky, rows[0]);
             Assert.Equal(Kursavka, rows[1]);
@@ -57,11 +54,11 @@ namespace cydevel.Tests
         public void Zero_row_control_drops_rows_with_nothing_charged_or_received()
         {
             Program.Main(new[] { "f2", "3", "2024", "1", "1", "2" });
-            Assert.Equal(new List<object[]> { Andropovsky, Kursavka, Stavropol, Total }, Rows(Report("f2__")));
+            Assert.Equal(new List<object[]> { Andropovsky, Kursavka, Stavropol, Total }, Rows(Report("f2__"), columns));
 
             Reset();
             Program.Main(new[] { "f2_detail", "3", "2024", "1", "1", "2" });
-            Assert.DoesNotContain(Rows(Report("f2__detail_")), r => (string)r[0] == "Солуно-Дмитриевское");
+            Assert.DoesNotContain(Rows(Report("f2__detail_"), columns), r => (string)r[0] == "Солуно-Дмитриевское");
         }
 
         [Fact]
@@ -78,7 +75,7 @@ namespace cydevel.Tests
                 new object[] { "Солуно-Дмитриевское", "1", 500.0, 80.0, 80.0, 100.0 },
                 new object[] { "Ставрополь", "1", 150.0, 120.0, 60.0, 50.0 },
                 new object[] { "Итого", "3", 750.5, 400.0, 305.0, 76.25 },
-            }, Rows(Report("f2__")));
+            }, Rows(Report("f2__"), columns));
         }
 
         [Fact]

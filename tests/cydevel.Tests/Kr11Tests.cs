@@ -14,11 +14,6 @@ namespace cydevel.Tests
 
         static readonly int[] columns = { 0, 1, 3, 4, 5, 15, 16, 17 };
 
-        static List<object[]> Rows(ISheet sheet)
-        {
-            return Enumerable.Range(4, sheet.LastRowNum - 3).Select(r => Row(sheet, r, columns)).ToList();
-        }
-
         /// <summary>The dialog as the program starts it, shown until its methods are listed.</summary>
         static RepairFundForm OpenDialog(out CheckedListBox methods)
         {
@@ -54,7 +49,7 @@ namespace cydevel.Tests
             Assert.True(form.IsDisposed);
             ISheet sheet = Report("кр1.1_");
             Assert.Equal("март 2024", sheet.SheetName);
-            List<object[]> rows = Rows(sheet);
+            List<object[]> rows = Rows(sheet, columns);
             Assert.Equal(3, rows.Count);
             Assert.Equal(new[] { new object[] { "Андроповский район", 1001.0, "Курсавка с., ул. Ленина, 1", 1.0, "040702615", 245.0 },
                                  new object[] { "Андроповский район", 1002.0, "Курсавка с., ул. Ленина, 2", 2.0, "", 450.0 },
@@ -74,7 +69,7 @@ namespace cydevel.Tests
             ISheet sheet = Report("кр1.1_");
             Assert.Equal("февраль 2024", sheet.SheetName);
             Assert.Equal(new[] { new object[] { 1001.0, 165.0 }, new object[] { 1005.0, 80.0 }, new object[] { 1006.0, 60.0 } },
-                         Rows(sheet).Select(r => new[] { r[3], r[7] }).OrderBy(r => (double)r[0]));
+                         Rows(sheet, columns).Select(r => new[] { r[3], r[7] }).OrderBy(r => (double)r[0]));
         }
 
         [Fact]

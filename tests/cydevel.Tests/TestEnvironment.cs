@@ -78,6 +78,12 @@ namespace cydevel.Tests
                 : cell.CellType == CellType.Numeric ? (object)cell.NumericCellValue : cell.StringCellValue).ToArray();
         }
 
+        /// <summary>The given cells of each row below the header (row 3) of a report.</summary>
+        public static List<object[]> Rows(ISheet sheet, params int[] columns)
+        {
+            return Enumerable.Range(4, sheet.LastRowNum - 3).Select(r => Row(sheet, r, columns)).ToList();
+        }
+
         public static bool IsBold(ISheet sheet, int row)
         {
             return sheet.GetRow(row).GetCell(0).CellStyle.GetFont(sheet.Workbook).IsBold;
