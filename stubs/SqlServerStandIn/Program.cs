@@ -286,7 +286,6 @@ class Tokens
                 case Kind.Decimal:
                     foreach (object[] row in rows)
                         if (row[i] is decimal d) scales[i] = Math.Max(scales[i], d.Scale);
-                    scales[i] = Math.Min(scales[i], (byte)28);
                     w.Write(new byte[] { 0x6A, 17, 38, scales[i] });
                     break;
                 case Kind.DateTime: w.Write(new byte[] { 0x6F, 8 }); break;
@@ -319,7 +318,7 @@ class Tokens
                 break;
             case Kind.Decimal:
                 if (isNull) { w.Write((byte)0); break; }
-                decimal d = Math.Round((decimal)v, scale);
+                decimal d = (decimal)v;
                 int[] bits = decimal.GetBits(d);
                 var unscaled = ((new BigInteger((uint)bits[2]) << 64) | (new BigInteger((uint)bits[1]) << 32) | (uint)bits[0])
                                * BigInteger.Pow(10, scale - d.Scale);

@@ -75,7 +75,7 @@ namespace cydevel.Tests
         [Fact]
         public void Nothing_checked_gives_the_warning_and_no_report()
         {
-            RepairFundForm form = OpenDialog(out CheckedListBox methods);
+            RepairFundForm form = OpenDialog(out _);
             ((CheckBox)form.Controls["checkBox2"]).Checked = false;
 
             List<string> boxes = MessageBoxes(() => ((Button)form.Controls["button1"]).PerformClick());
@@ -87,7 +87,7 @@ namespace cydevel.Tests
         [Fact]
         public void Cancel_closes_the_dialog()
         {
-            RepairFundForm form = OpenDialog(out CheckedListBox methods);
+            RepairFundForm form = OpenDialog(out _);
             ((Button)form.Controls["button2"]).PerformClick();
             Assert.True(form.IsDisposed);
             Assert.Empty(ReportFiles());
