@@ -67,6 +67,7 @@ namespace cydevel
             {
                 checkedListBox1.Items.Add(mi, true);
             }
+            checkedListBox1.Invalidate();
             
         }
 
