@@ -41,6 +41,9 @@ namespace cydevel
             activated = true;
 
             comboBox1.SelectedIndex = DateTime.Now.Month - 1;
+            // The year list runs from 2015; the years up to this one are added to it here.
+            for (int year = 2015 + comboBox2.Items.Count; year <= DateTime.Now.Year; year++)
+                comboBox2.Items.Add(year.ToString());
             comboBox2.SelectedIndex = DateTime.Now.Year - 2015;
 
             DataTable dt = null;
@@ -167,12 +170,7 @@ namespace cydevel
             "2022",
             "2023",
             "2024",
-            "2025",
-            "2026",
-            "2027",
-            "2028",
-            "2029",
-            "2030"});
+            "2025"});
             this.comboBox2.Location = new Point(141, 283);
             this.comboBox2.Name = "comboBox2";
             this.comboBox2.Size = new Size(62, 21);
@@ -383,7 +381,9 @@ namespace cydevel
                 kp11_entity ke = new kp11_entity();
                 ke.M_MOID = int.Parse(r["M_MOID"].ToString());
                 ke.MONAME = r["MONAME"].ToString();
-                ke.M_ADMID = int.Parse(r["M_ADMID"].ToString());
+                // A district with no sub-district gives a null id; -1 matches no sub-district, and
+                // the building query below takes that district's buildings by their null M_ADMID.
+                ke.M_ADMID = r.IsNull("M_ADMID") ? -1 : int.Parse(r["M_ADMID"].ToString());
                 ke.ADMNAME = r["ADMNAME"].ToString();
                 l1.Add(ke);
             }

@@ -18,6 +18,7 @@ namespace cydevel
         private int _ACTUAL_YEAR;
         private List<MyItem> _SPOSOB_REMONT;
         private bool _zero_row_control;
+        private bool _query_failed;
         private DateTime _firstMonthDay;
         private DateTime _lastMonthDay;
 
@@ -69,8 +70,9 @@ namespace cydevel
                 f2_report_element _f2_report_item = new f2_report_element();
                 _f2_report_item.M_MOID = int.Parse(r["M_MOID"].ToString());
                 _f2_report_item.MONAME = r["MONAME"].ToString();
-                _f2_report_item.M_ADMID = int.Parse(r["M_ADMID"].ToString());
-                _f2_report_item.ADMMOID = int.Parse(r["ADMMOID"].ToString());
+                // A district with no sub-district gives null ids; -1 matches no sub-district.
+                _f2_report_item.M_ADMID = r.IsNull("M_ADMID") ? -1 : int.Parse(r["M_ADMID"].ToString());
+                _f2_report_item.ADMMOID = r.IsNull("ADMMOID") ? -1 : int.Parse(r["ADMMOID"].ToString());
                 _f2_report_item.ADMNAME = r["ADMNAME"].ToString();
 
                 _data.Add(_f2_report_item);
@@ -92,12 +94,12 @@ namespace cydevel
                     _f2_report_item.M_ADMID = r_inner.M_ADMID;
                     _f2_report_item.ADMNAME = r_inner.ADMNAME;
                     // Each getter runs its own query per sub-district. On a query error it shows
-                    // the error and returns -1, and that -1 flows into the sums and the
-                    // percentage.
+                    // the error and returns -1, and no report is made.
                     _f2_report_item.Кол_во_МКД = GetMKDCount(_f2_report_item.M_MOID, _f2_report_item.M_ADMID);
                     _f2_report_item.Общая_площадь_помещений = GetSquare(_f2_report_item.M_MOID, _f2_report_item.M_ADMID);
                     _f2_report_item.Сумма_начисленных_взносов = GetVznos(_f2_report_item.M_MOID, _f2_report_item.M_ADMID);
                     _f2_report_item.Поступление = GetPostupl(_f2_report_item.M_MOID, _f2_report_item.M_ADMID);
+                    if (_query_failed) return;
                     _f2_report_item.Процент = 0.0m;
                     if (_f2_report_item.Сумма_начисленных_взносов > 0.0m)
                     {
@@ -365,6 +367,7 @@ namespace cydevel
             {
                 new work_with_oledb().show_err_exception(ex);
                 // -1 marks a failed query. The error has already been shown to the user.
+                _query_failed = true;
                 return -1;
             }
 
@@ -401,6 +404,7 @@ namespace cydevel
             catch (Exception ex)
             {
                 new work_with_oledb().show_err_exception(ex);
+                _query_failed = true;
                 return -1;
             }
             return decimal.Parse(dt.Rows[0]["cc"].ToString());
@@ -436,6 +440,7 @@ namespace cydevel
             catch (Exception ex)
             {
                 new work_with_oledb().show_err_exception(ex);
+                _query_failed = true;
                 return -1;
             }
 
@@ -469,6 +474,7 @@ namespace cydevel
             catch (Exception ex)
             {
                 new work_with_oledb().show_err_exception(ex);
+                _query_failed = true;
                 return -1;
             }
 

@@ -24,6 +24,7 @@ namespace cydevel
         private int _ACTUAL_YEAR                         = 0;
         private List<MyItem> _SPOSOB_REMONT              = null;
         private bool _zero_row_control                   = false;
+        private bool _query_failed                       = false;
         private DateTime _firstMonthDay                  ;
         private DateTime _lastMonthDay                   ;
 
@@ -83,8 +84,9 @@ namespace cydevel
                 f2_report_element_detail r = new f2_report_element_detail();
                 r.M_MOID = int.Parse(dr["M_MOID"].ToString());
                 r.MONAME = dr["MONAME"].ToString();
-                r.M_ADMID = int.Parse(dr["M_ADMID"].ToString());
-                r.ADMMOID = int.Parse(dr["ADMMOID"].ToString());
+                // A municipality with no district gives null ids; -1 matches no district.
+                r.M_ADMID = dr.IsNull("M_ADMID") ? -1 : int.Parse(dr["M_ADMID"].ToString());
+                r.ADMMOID = dr.IsNull("ADMMOID") ? -1 : int.Parse(dr["ADMMOID"].ToString());
                 r.ADMNAME = dr["ADMNAME"].ToString();
                 _l.Add(r);
             }
@@ -118,6 +120,8 @@ namespace cydevel
                     z.Общая_площадь_помещений = GetSquare(z.M_MOID, z.M_ADMID);
                     z.Сумма_начисленных_взносов = GetVznos(z.M_MOID, z.M_ADMID);
                     z.Поступление = GetPostupl(z.M_MOID, z.M_ADMID);
+                    // A failed query has shown its error and given -1: no report is made.
+                    if (_query_failed) return;
 
                     // Collection percentage is received*100/charged, and it stays 0 when nothing
                     // was charged. For example, 250 received of 1000 charged gives 25.00.
@@ -593,6 +597,7 @@ namespace cydevel
             catch (Exception exc)
             {
                 new work_with_oledb().show_err_exception(exc);
+                _query_failed = true;
                 return -1;
             }
 
@@ -636,6 +641,7 @@ namespace cydevel
             catch (Exception exc)
             {
                 new work_with_oledb().show_err_exception(exc);
+                _query_failed = true;
                 return -1;
             }
 
@@ -695,6 +701,7 @@ namespace cydevel
             catch (Exception exc)
             {
                 new work_with_oledb().show_err_exception(exc);
+                _query_failed = true;
                 return -1;
             }
 
@@ -750,6 +757,7 @@ namespace cydevel
             catch (Exception exc)
             {
                 new work_with_oledb().show_err_exception(exc);
+                _query_failed = true;
                 return -1;
             }
 

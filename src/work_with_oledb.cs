@@ -60,9 +60,15 @@ namespace cydevel
             
             SqlDataAdapter adapter = new SqlDataAdapter(sql_text, conn);
             table = new DataTable("tmp");
-            adapter.Fill(table);
-            // Closes conn_static itself, so the next GetConnectionUdl reopens the same object.
-            conn.Close();
+            try
+            {
+                adapter.Fill(table);
+            }
+            finally
+            {
+                // Closes conn_static itself, so the next GetConnectionUdl reopens the same object.
+                conn.Close();
+            }
             return table;
         }
 
@@ -71,10 +77,17 @@ namespace cydevel
             SqlConnection conn = GetConnectionUdl();
  
             SqlCommand cm = new SqlCommand(sql_text, conn);
-            object cm_res = cm.ExecuteScalar();
-            // Throws when the query returns no rows, because ExecuteScalar then gives null.
-            string cm_res_str = cm_res.ToString();
-            conn.Close();
+            object cm_res;
+            try
+            {
+                cm_res = cm.ExecuteScalar();
+            }
+            finally
+            {
+                conn.Close();
+            }
+            // A query that returns no rows gives null, and so an empty string.
+            string cm_res_str = Convert.ToString(cm_res);
             return cm_res_str;
         }
 
@@ -85,17 +98,23 @@ namespace cydevel
             SqlConnection conn = new work_with_oledb().GetConnectionUdl();
 
             // All three commands share one connection and run in order: setup, main insert,
-            // teardown. If the insert throws, the teardown command and Close are skipped.
-            SqlCommand cm_1 = new SqlCommand(sql_text_1, conn);
-            cm_1.ExecuteNonQuery();
+            // teardown. If the insert throws, the teardown command is skipped; the connection is
+            // closed all the same.
+            try
+            {
+                SqlCommand cm_1 = new SqlCommand(sql_text_1, conn);
+                cm_1.ExecuteNonQuery();
 
-            SqlCommand cm = new SqlCommand(sql_text, conn);
-            cm.ExecuteNonQuery();
+                SqlCommand cm = new SqlCommand(sql_text, conn);
+                cm.ExecuteNonQuery();
 
-            SqlCommand cm_2 = new SqlCommand(sql_text_2, conn);
-            cm_2.ExecuteNonQuery();
-
-            conn.Close();
+                SqlCommand cm_2 = new SqlCommand(sql_text_2, conn);
+                cm_2.ExecuteNonQuery();
+            }
+            finally
+            {
+                conn.Close();
+            }
         }
 
         public void ExecSQL_nonquery(string sql_text)
@@ -103,17 +122,23 @@ namespace cydevel
             SqlConnection conn = GetConnectionUdl();
            
             SqlCommand cm = new SqlCommand(sql_text, conn);
-            cm.ExecuteNonQuery();
-            conn.Close();
+            try
+            {
+                cm.ExecuteNonQuery();
+            }
+            finally
+            {
+                conn.Close();
+            }
         }
 
         public void ExecSQL_nonquery_static(string sql_text)
         {
             if (conn_static == null)
             {
-                // Builds the connection from fileNameUDL, not from the "fkr_cs" config entry, and
-                // leaves it open after the command.
-                conn_static = new SqlConnection("File Name = " + fileNameUDL);
+                // Builds the connection from the "fkr_cs" config entry and leaves it open after the
+                // command.
+                conn_static = new SqlConnection(ConfigurationManager.ConnectionStrings["fkr_cs"].ConnectionString);
                 conn_static.Open();
             }
 

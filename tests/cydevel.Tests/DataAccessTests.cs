@@ -18,9 +18,12 @@ namespace cydevel.Tests
             db.ExecSQL_identity_insert("INSERT INTO M_MO (M_MOID, NAME) VALUES (3, 'Невинномысск')",
                                        "SET IDENTITY_INSERT M_MO ON", "SET IDENTITY_INSERT M_MO OFF");
             db.ExecSQL_nonquery("UPDATE M_MO SET NAME = NAME + ' (город)' WHERE M_MOID = 3");
+            new work_with_oledb().ExecSQL_nonquery_static("UPDATE M_MO SET NAME = NAME + ' (край)' WHERE M_MOID = 2");
 
             Assert.Equal("Невинномысск (город)", db.ExecSQL_nonquery_parameter("select NAME from M_MO where M_MOID = 3"));
+            Assert.Equal("", db.ExecSQL_nonquery_parameter("select NAME from M_MO where M_MOID = 0"));
             DataTable dt = db.ExecSQL_query("select M_MOID, NAME from M_MO order by M_MOID");
+            Assert.Equal(new object[] { 2, "Ставрополь (край)" }, dt.Rows[1].ItemArray);
             Assert.Equal(new object[] { 3, "Невинномысск (город)" }, dt.Rows[2].ItemArray);
         }
 
@@ -30,7 +33,6 @@ namespace cydevel.Tests
             work_with_oledb db = new work_with_oledb();
             SqlException ex = Assert.Throws<SqlException>(() => db.ExecSQL_query("select * from NO_SUCH_TABLE"));
             Assert.Contains("no_such_table", ex.Message);
-            Assert.Throws<NullReferenceException>(() => db.ExecSQL_nonquery_parameter("select NAME from M_MO where M_MOID = 0"));
 
             List<string> boxes = MessageBoxes(() => db.show_err_exception(ex));
             Assert.Equal(new[] { "Ошибка: " + ex.Message }, boxes);

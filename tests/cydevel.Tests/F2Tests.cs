@@ -79,6 +79,22 @@ namespace cydevel.Tests
         }
 
         [Fact]
+        public void A_district_with_no_sub_district_is_listed_with_nothing_in_it()
+        {
+            object[] Nevinnomyssk = { "Невинномысск", "0", 0.0, 0.0, 0.0, 0.0 };
+            foreach (string report in new[] { "f2", "f2_detail" })
+            {
+                Reset();
+                AddDistrictWithoutSubDistrict();
+                Program.Main(new[] { report, "3", "2024", "0", "1", "2" });
+
+                List<object[]> rows = Rows(Report(report == "f2" ? "f2__" : "f2__detail_"), columns);
+                Assert.Contains(Nevinnomyssk, rows);
+                Assert.Equal(Total, rows.Last());
+            }
+        }
+
+        [Fact]
         public void No_method_gives_the_warning_and_no_report()
         {
             List<string> boxes = MessageBoxes(() => Program.Main(new[] { "f2", "3", "2024", "0" }));

@@ -73,6 +73,17 @@ namespace cydevel.Tests
         }
 
         [Fact]
+        public void A_district_with_no_sub_district_lists_its_buildings_with_none()
+        {
+            AddDistrictWithoutSubDistrict();
+            new kp11_print().do_print(2, 2024, new List<MyItem> { new MyItem("Региональный оператор", 1) });
+
+            List<object[]> rows = Rows(Report("кр1.1_"), columns);
+            Assert.Equal(new object[] { "Невинномысск", 1009.0, " , ул. Гагарина, 9" }, rows.Single(r => (double)r[3] == 1009.0).Skip(2).Take(3));
+            Assert.Equal(3, rows.Count);
+        }
+
+        [Fact]
         public void Nothing_checked_gives_the_warning_and_no_report()
         {
             RepairFundForm form = OpenDialog(out _);

@@ -38,13 +38,8 @@ namespace cydevel.Tests
 
         public static void Reset()
         {
-            work_with_oledb db = new work_with_oledb();
-            db.ExecSQL_nonquery(File.ReadAllText(Path.Combine(here, "schema.sql")));
-            foreach (string insert in File.ReadAllText(Path.Combine(here, "seed.sql")).Split(';').Where(s => s.Contains("INSERT")))
-            {
-                string table = Regex.Match(insert, @"INSERT INTO (\w+)").Groups[1].Value;
-                db.ExecSQL_identity_insert(insert, "SET IDENTITY_INSERT " + table + " ON", "SET IDENTITY_INSERT " + table + " OFF");
-            }
+            new work_with_oledb().ExecSQL_nonquery(File.ReadAllText(Path.Combine(here, "schema.sql")));
+            Insert(File.ReadAllText(Path.Combine(here, "seed.sql")).Split(';').Where(s => s.Contains("INSERT")).ToArray());
             Directory.CreateDirectory(Path.Combine(app_dir, "templates"));
             foreach (string template in Directory.GetFiles(Path.Combine(here, "templates")))
                 File.Copy(template, Path.Combine(app_dir, "templates", Path.GetFileName(template)), true);
@@ -52,6 +47,25 @@ namespace cydevel.Tests
                 Directory.Delete(reports, true);
             Directory.CreateDirectory(reports);
             File.Delete(opened);
+        }
+
+        /// <summary>Runs each INSERT with the table's identity insert on, as the program's data access does.</summary>
+        public static void Insert(params string[] inserts)
+        {
+            work_with_oledb db = new work_with_oledb();
+            foreach (string insert in inserts)
+            {
+                string table = Regex.Match(insert, @"INSERT INTO (\w+)").Groups[1].Value;
+                db.ExecSQL_identity_insert(insert, "SET IDENTITY_INSERT " + table + " ON", "SET IDENTITY_INSERT " + table + " OFF");
+            }
+        }
+
+        /// <summary>A district with no sub-district, and in it a building with no sub-district and an account of the first method.</summary>
+        public static void AddDistrictWithoutSubDistrict()
+        {
+            Insert("INSERT INTO M_MO (M_MOID, NAME) VALUES (3, 'Невинномысск')",
+                   "INSERT INTO O_MKD (O_MKDID, M_MOID, M_ADMID, M_ULICA_TYPEID, ULICA_NAME, DOM_NUMBER, DOM_SQUARE, MKD_LIC_NUMBER, COD_BARS) VALUES (9, 3, NULL, 1, 'Гагарина', '9', 90.00, 109, 1009)",
+                   "INSERT INTO O_SPECACCOUNT (O_SPECACCOUNTID, O_MKDID, M_SPOSOB_REMONTID, M_SPECACCOUNT_OWNERID, PERIOD_BEGIN) VALUES (11, 9, 1, 1, '01.01.2020')");
         }
 
         public static string[] ReportFiles()
