@@ -416,25 +416,25 @@ namespace cydevel
             cellStyle_format_Border4.WrapText       = true ;
             cellStyle_format_Border4.SetFont(font_format_Border4);
 
-            NPOI.SS.UserModel.IFont font_format_Border4_center = xls.CreateFont();
-            font_format_Border4_center.FontHeightInPoints = 10;
-            font_format_Border4_center.FontName           = "Calibri";
-            NPOI.SS.UserModel.ICellStyle cellStyle_format_Border4_center = xls.CreateCellStyle();
-            cellStyle_format_Border4_center.BorderBottom   = NPOI.SS.UserModel.BorderStyle.Thin;
-            cellStyle_format_Border4_center.BorderRight    = NPOI.SS.UserModel.BorderStyle.Thin;
-            cellStyle_format_Border4_center.BorderLeft     = NPOI.SS.UserModel.BorderStyle.Thin;
-            cellStyle_format_Border4_center.BorderTop      = NPOI.SS.UserModel.BorderStyle.Thin;
-            cellStyle_format_Border4_center.Alignment      = NPOI.SS.UserModel.HorizontalAlignment.Left ;
-            cellStyle_format_Border4_center.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
-            cellStyle_format_Border4_center.WrapText       = true ;
-            cellStyle_format_Border4_center.SetFont(font_format_Border4_center);
+            NPOI.SS.UserModel.IFont font_format_Border4_left = xls.CreateFont();
+            font_format_Border4_left.FontHeightInPoints = 10;
+            font_format_Border4_left.FontName           = "Calibri";
+            NPOI.SS.UserModel.ICellStyle cellStyle_format_Border4_left = xls.CreateCellStyle();
+            cellStyle_format_Border4_left.BorderBottom   = NPOI.SS.UserModel.BorderStyle.Thin;
+            cellStyle_format_Border4_left.BorderRight    = NPOI.SS.UserModel.BorderStyle.Thin;
+            cellStyle_format_Border4_left.BorderLeft     = NPOI.SS.UserModel.BorderStyle.Thin;
+            cellStyle_format_Border4_left.BorderTop      = NPOI.SS.UserModel.BorderStyle.Thin;
+            cellStyle_format_Border4_left.Alignment      = NPOI.SS.UserModel.HorizontalAlignment.Left ;
+            cellStyle_format_Border4_left.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
+            cellStyle_format_Border4_left.WrapText       = true ;
+            cellStyle_format_Border4_left.SetFont(font_format_Border4_left);
 
 
             // жирный
             NPOI.SS.UserModel.IFont font_format_Border4_b = xls.CreateFont();
             font_format_Border4_b.FontHeightInPoints = 10;
             font_format_Border4_b.FontName           = "Calibri";
-            font_format_Border4_b.Boldweight = 700 ;
+            font_format_Border4_b.Boldweight = (short)FontBoldWeight.Bold;
             NPOI.SS.UserModel.ICellStyle cellStyle_format_Border4_b = xls.CreateCellStyle();
             cellStyle_format_Border4_b.BorderBottom   = NPOI.SS.UserModel.BorderStyle.Thin;
             cellStyle_format_Border4_b.BorderRight    = NPOI.SS.UserModel.BorderStyle.Thin;
@@ -449,7 +449,7 @@ namespace cydevel
             NPOI.SS.UserModel.IFont font_format_Border4_i = xls.CreateFont();
             font_format_Border4_i.FontHeightInPoints = 10;
             font_format_Border4_i.FontName           = "Calibri";
-            font_format_Border4_i.IsItalic           = true; ;
+            font_format_Border4_i.IsItalic           = true;
             NPOI.SS.UserModel.ICellStyle cellStyle_format_Border4_i = xls.CreateCellStyle();
             cellStyle_format_Border4_i.BorderBottom      = NPOI.SS.UserModel.BorderStyle.Thin;
             cellStyle_format_Border4_i.BorderRight       = NPOI.SS.UserModel.BorderStyle.Thin;
@@ -498,7 +498,7 @@ namespace cydevel
                 row.GetCell(0).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
                 // The second column of a plain row is left-aligned, because for building rows it
                 // holds the address text.
-                row.GetCell(1).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4_center);
+                row.GetCell(1).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4_left);
                 row.GetCell(2).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
                 row.GetCell(3).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
                 row.GetCell(4).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
