@@ -112,12 +112,12 @@ namespace cydevel
 
             
 
-            // Despite the name, this is true when more than one account is found; it turns on the
-            // "(k/n)" numbering in each account caption.
-            bool is_one_source_doc = false;
+            // True when more than one account is found; it turns on the "(k/n)" numbering in each
+            // account caption.
+            bool is_several_accounts = false;
             int row_counter = 0;
             if (DT.Rows.Count > 1) {
-                is_one_source_doc = true;
+                is_several_accounts = true;
             }
 
             //чтение  шаблона    
@@ -192,7 +192,7 @@ namespace cydevel
                 string capt_row = string.Empty;
 
                 row_counter++;
-                if (is_one_source_doc)
+                if (is_several_accounts)
                 {
                     // Accounts are ordered by start date descending, so numbering counts down:
                     // with 3 accounts the captions read (3/3), (2/3), (1/3), making the oldest
@@ -507,8 +507,6 @@ namespace cydevel
                 decimal _NACH_PO_PLANU = decimal.Parse(DR["NACH_PO_PLANU"].ToString());
                 decimal _FACT_POSTUPL = decimal.Parse(DR["FACT_POSTUPL"].ToString());
                 decimal _DOHOD_CORRETION = decimal.Parse(DR["DOHOD_CORRETION"].ToString());
-                int ACTUAL_MONTH = int.Parse(DR["ACTUAL_MONTH"].ToString());
-                int ACTUAL_YEAR = int.Parse(DR["ACTUAL_YEAR"].ToString());
 
 
                 // Each month adds plan charge minus receipt minus receipt correction; expense
