@@ -47,11 +47,9 @@ namespace cydevel
             comboBox2.SelectedIndex = DateTime.Now.Year - 2015;
 
             DataTable dt = null;
-            string sql = string.Empty;
-            sql = SPOSOB_REMONT_query;
             try
             {
-                dt = new work_with_oledb().ExecSQL_query(sql);
+                dt = new work_with_oledb().ExecSQL_query(SPOSOB_REMONT_query);
             }
             catch (Exception ex)
             {

@@ -350,7 +350,6 @@ namespace cydevel
             cmd_text = cmd_text.Replace(":M_MOID", M_MOID.ToString());
             cmd_text = cmd_text.Replace(":M_ADMID", M_ADMID.ToString());
             cmd_text = cmd_text.Replace(":SPOSOB_REMONT", GetSPOSOB_REMONT_string4Query());
-            cmd_text = cmd_text.Replace(":SPOSOB_REMONT", GetSPOSOB_REMONT_string4Query());
             // The date literal is built in year-day-month order, with the day padded to two digits
             // and the month not padded. For March 2024 this gives '2024-31-3'. The same pattern is
             // repeated in the other three queries.

@@ -340,10 +340,10 @@ namespace cydevel
                 sql = sql.Replace(":ACTUAL", (_ACTUAL_YEAR  * 1000 + _ACTUAL_MONTH).ToString());
 
 
-                DataTable _mdkd = null;
+                DataTable _mkd = null;
                 try
                 {
-                    _mdkd = new work_with_oledb().ExecSQL_query(sql);
+                    _mkd = new work_with_oledb().ExecSQL_query(sql);
                 }
                 catch (Exception exc)
                 {
@@ -354,11 +354,8 @@ namespace cydevel
                 // Each building becomes a plain, non-bold, non-italic row under its district. In
                 // this row the building-count column holds the account number and address text
                 // instead of a number.
-                foreach(DataRow _mdkd_dr in _mdkd.Rows)
+                foreach(DataRow dr in _mkd.Rows)
                 {
-                    DataRow dr = _mdkd_dr;
-
-
                     f2_report_entity_detail ff = new f2_report_entity_detail();
                     ff.Район = r.MONAME;
                     ff.Кол_во_МКД = dr["MKDNAME"].ToString();
@@ -583,7 +580,6 @@ namespace cydevel
                 + "and sa.O_SPECACCOUNTID is NOT NULL ";
             sql = sql.Replace(":M_MOID", M_MOID.ToString());
             sql = sql.Replace(":M_ADMID", M_ADMID.ToString());
-            sql = sql.Replace(":SPOSOB_REMONT", GetSPOSOB_REMONT_string4Query());
             sql = sql.Replace(":SPOSOB_REMONT", GetSPOSOB_REMONT_string4Query());
             sql = sql.Replace(":SADATE", ":YEAR-:DAY-:MONTH".Replace(":YEAR", this._lastMonthDay.Year.ToString()).Replace(":DAY", this._lastMonthDay.Day.ToString().PadLeft(2, '0')).Replace(":MONTH", this._lastMonthDay.Month.ToString()));
 

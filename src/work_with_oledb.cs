@@ -55,7 +55,6 @@ namespace cydevel
         public DataTable ExecSQL_query(string sql_text)
         {
             SqlConnection conn = GetConnectionUdl();
-            string[] strArray = sql_text.Split(new char[] { ';' });
             DataTable table = null;
             
             SqlDataAdapter adapter = new SqlDataAdapter(sql_text, conn);
