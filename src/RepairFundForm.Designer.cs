@@ -300,7 +300,7 @@ namespace cydevel
         public decimal Поступление;
         public decimal Процент;
 
-        public bool isItallic;
+        public bool isItalic;
         public bool isBold;
 
         public bool Calculated;
@@ -317,7 +317,7 @@ namespace cydevel
          public string Сумма_начисленных_взносов;
          public string Поступление;
          public string Процент;
-         public bool isItallic;
+         public bool isItalic;
          public bool isBold;
 
      }
@@ -373,7 +373,7 @@ namespace cydevel
                 return;
             }
 
-            List<kp11_entity> l1 = new List<kp11_entity>();
+            List<kp11_entity> mo_adm_list = new List<kp11_entity>();
             foreach (DataRow r in dt.Rows)
             {
                 kp11_entity ke = new kp11_entity();
@@ -383,11 +383,11 @@ namespace cydevel
                 // the building query below takes that district's buildings by their null M_ADMID.
                 ke.M_ADMID = r.IsNull("M_ADMID") ? -1 : int.Parse(r["M_ADMID"].ToString());
                 ke.ADMNAME = r["ADMNAME"].ToString();
-                l1.Add(ke);
+                mo_adm_list.Add(ke);
             }
 
-            List<kp11_entity> l2 = new List<kp11_entity>();
-            foreach (kp11_entity ke in l1)
+            List<kp11_entity> mkd_list = new List<kp11_entity>();
+            foreach (kp11_entity ke in mo_adm_list)
             {
                 DataTable dt2 = null;
 
@@ -515,7 +515,7 @@ namespace cydevel
                     ke2.СпособФормированияФондаКапремонта = int.Parse(r["GROUP_COD"].ToString());
                     ke2.БИК = r["BIK"].ToString();
                     ke2.ОбъемСобранныхСредств = decimal.Parse(r["POSTUPL"].ToString());
-                    l2.Add(ke2);
+                    mkd_list.Add(ke2);
 
                 }
 
@@ -548,7 +548,7 @@ namespace cydevel
             int RowStart = 3;
 
 
-            foreach (kp11_entity r in l2)
+            foreach (kp11_entity r in mkd_list)
             {
                 Index++;
 

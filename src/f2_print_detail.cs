@@ -53,7 +53,7 @@ namespace cydevel
             // header.
             _lastMonthDay = _firstMonthDay.AddMonths(1).AddDays(-1);  // первый день следующего месяца минус 1 день
 
-            List<f2_report_entity_detail> my = new List<f2_report_entity_detail>();
+            List<f2_report_entity_detail> excel_rows = new List<f2_report_entity_detail>();
 
 
             string sql = string.Empty;
@@ -75,7 +75,7 @@ namespace cydevel
 
 
 
-            List<f2_report_element_detail> _l = new List<f2_report_element_detail>();
+            List<f2_report_element_detail> mo_adm_list = new List<f2_report_element_detail>();
 
 
 
@@ -88,25 +88,25 @@ namespace cydevel
                 r.M_ADMID = dr.IsNull("M_ADMID") ? -1 : int.Parse(dr["M_ADMID"].ToString());
                 r.ADMMOID = dr.IsNull("ADMMOID") ? -1 : int.Parse(dr["ADMMOID"].ToString());
                 r.ADMNAME = dr["ADMNAME"].ToString();
-                _l.Add(r);
+                mo_adm_list.Add(r);
             }
 
 
 
-            List<f2_report_element_detail> my_detail = new List<f2_report_element_detail>();
+            List<f2_report_element_detail> report_rows = new List<f2_report_element_detail>();
 
 
             // One pass per municipality. For each one a total row is emitted first, then its
             // district rows, so every municipality block is headed by its own total.
-            foreach (var r_outer in _l.GroupBy(r => r.M_MOID).Select(g => g.First()))
+            foreach (var r_outer in mo_adm_list.GroupBy(r => r.M_MOID).Select(g => g.First()))
             {
 
 
-                List<f2_report_element_detail> _x_d = new List<f2_report_element_detail>();
+                List<f2_report_element_detail> adm_rows = new List<f2_report_element_detail>();
 
 
 
-                foreach (var r in _l.Where(_r => _r.M_MOID == r_outer.M_MOID))
+                foreach (var r in mo_adm_list.Where(_r => _r.M_MOID == r_outer.M_MOID))
                 {
                     f2_report_element_detail z = new f2_report_element_detail();
 
@@ -133,8 +133,8 @@ namespace cydevel
 
                     z.Calculated = true;
                     z.isBold = false;
-                    z.isItallic = true;
-                    _x_d.Add(z);
+                    z.isItalic = true;
+                    adm_rows.Add(z);
 
                 }
 
@@ -143,10 +143,10 @@ namespace cydevel
                 // its districts.
                 f2_report_element_detail mo_sum = new f2_report_element_detail();
 
-                mo_sum.Кол_во_МКД = _x_d.Sum(snr => snr.Кол_во_МКД);
-                mo_sum.Общая_площадь_помещений = _x_d.Sum(snr => snr.Общая_площадь_помещений);
-                mo_sum.Сумма_начисленных_взносов = _x_d.Sum(snr => snr.Сумма_начисленных_взносов);
-                mo_sum.Поступление = _x_d.Sum(snr => snr.Поступление);
+                mo_sum.Кол_во_МКД = adm_rows.Sum(snr => snr.Кол_во_МКД);
+                mo_sum.Общая_площадь_помещений = adm_rows.Sum(snr => snr.Общая_площадь_помещений);
+                mo_sum.Сумма_начисленных_взносов = adm_rows.Sum(snr => snr.Сумма_начисленных_взносов);
+                mo_sum.Поступление = adm_rows.Sum(snr => snr.Поступление);
                 mo_sum.Процент = 0.0M;
                 if (mo_sum.Сумма_начисленных_взносов > 0.0M)
                 {
@@ -154,39 +154,39 @@ namespace cydevel
                 }
                 mo_sum.MONAME = r_outer.MONAME;
                 mo_sum.isBold = true;
-                mo_sum.M_MOID = _x_d.Last().M_MOID;
+                mo_sum.M_MOID = adm_rows.Last().M_MOID;
                 // M_ADMID -1 marks a municipality total row. The building query for such a row
                 // filters on district -1, so it lists buildings only when the single-district case
                 // below replaces these ids.
                 mo_sum.M_ADMID = -1;
 
-                my_detail.Add(mo_sum);
+                report_rows.Add(mo_sum);
 
                 // When a municipality has exactly one district and the names match, the district
                 // row is dropped and its ids move onto the total row. That row then counts toward
                 // the grand total and lists the district's buildings. When the names differ, the
                 // district row is printed under the total as usual.
-                if (_x_d.Count == 1)
+                if (adm_rows.Count == 1)
                 {
-                    if (r_outer.MONAME != _x_d[0].ADMNAME)
+                    if (r_outer.MONAME != adm_rows[0].ADMNAME)
                     {
                         // District rows show the district name in the first column, so MONAME is
                         // overwritten with ADMNAME before output.
-                        _x_d[0].MONAME = _x_d[0].ADMNAME;
-                        my_detail.Add(_x_d[0]);
+                        adm_rows[0].MONAME = adm_rows[0].ADMNAME;
+                        report_rows.Add(adm_rows[0]);
                     }
                     else
                     {
-                        my_detail.Last().M_MOID = _x_d[0].M_MOID;
-                        my_detail.Last().M_ADMID = _x_d[0].M_ADMID;
-                        my_detail.Last().Calculated = true;
+                        report_rows.Last().M_MOID = adm_rows[0].M_MOID;
+                        report_rows.Last().M_ADMID = adm_rows[0].M_ADMID;
+                        report_rows.Last().Calculated = true;
                     }
                 }
                 else
-                    foreach (var it in _x_d)
+                    foreach (var it in adm_rows)
                     {
                         it.MONAME = it.ADMNAME;
-                        my_detail.Add(it);
+                        report_rows.Add(it);
                     }
          
             }
@@ -195,10 +195,10 @@ namespace cydevel
             f2_report_element_detail itog = new f2_report_element_detail();
             // Only Calculated rows are summed. These are the district rows plus any total row that
             // absorbed a single matching district, so each district is counted exactly once.
-            itog.Кол_во_МКД = my_detail.Where(i => i.Calculated).Sum(snr => snr.Кол_во_МКД);
-            itog.Общая_площадь_помещений = my_detail.Where(i => i.Calculated).Sum(snr => snr.Общая_площадь_помещений);
-            itog.Сумма_начисленных_взносов = my_detail.Where(i => i.Calculated).Sum(snr => snr.Сумма_начисленных_взносов);
-            itog.Поступление = my_detail.Where(i => i.Calculated).Sum(snr => snr.Поступление);
+            itog.Кол_во_МКД = report_rows.Where(i => i.Calculated).Sum(snr => snr.Кол_во_МКД);
+            itog.Общая_площадь_помещений = report_rows.Where(i => i.Calculated).Sum(snr => snr.Общая_площадь_помещений);
+            itog.Сумма_начисленных_взносов = report_rows.Where(i => i.Calculated).Sum(snr => snr.Сумма_начисленных_взносов);
+            itog.Поступление = report_rows.Where(i => i.Calculated).Sum(snr => snr.Поступление);
             itog.Процент = 0.0M;
             if (itog.Сумма_начисленных_взносов > 0.0M)
             {
@@ -206,10 +206,10 @@ namespace cydevel
             }
             itog.MONAME = "Итого";
             itog.isBold = true; 
-            my_detail.Add(itog);
+            report_rows.Add(itog);
 
 
-            foreach (var r in my_detail)
+            foreach (var r in report_rows)
             {
                 f2_report_entity_detail z = new f2_report_entity_detail();
 
@@ -220,7 +220,7 @@ namespace cydevel
                 z.Поступление = string.Format("{0:0.00}", r.Поступление);
                 z.Процент = string.Format("{0:0.00}", r.Процент);
                 z.isBold = r.isBold;
-                z.isItallic = r.isItallic;
+                z.isItalic = r.isItalic;
 
                 // With zero-row control on, a row whose charged and received amounts sum to zero
                 // is skipped. Because "continue" also skips the building query below, that row's
@@ -228,7 +228,7 @@ namespace cydevel
                 if(_zero_row_control)
                     if ((r.Сумма_начисленных_взносов + r.Поступление) == 0)
                         continue;
-                my.Add(z);
+                excel_rows.Add(z);
 
 
 
@@ -371,14 +371,14 @@ namespace cydevel
                     }
                     ff.Процент = string.Format("{0:0.00}", procent);
                     ff.isBold = false;
-                    ff.isItallic = false;
+                    ff.isItalic = false;
                     // This check is made on the already formatted two-decimal strings, so a value
                     // that rounds to 0.00 counts as zero here.
                     if (_zero_row_control)
                         if (decimal.Parse(ff.Сумма_начисленных_взносов) + decimal.Parse(ff.Поступление) == 0.0M)
                             continue;
                     
-                    my.Add(ff);
+                    excel_rows.Add(ff);
 
                 }
 
@@ -475,7 +475,7 @@ namespace cydevel
             int rowIndex = 0;             //строка таблицы в Excele
             int firstRow = 3;             //начальная строка записей
 
-            foreach (f2_report_entity_detail w in my)
+            foreach (f2_report_entity_detail w in excel_rows)
             {
                 rowIndex++;
 
@@ -492,14 +492,14 @@ namespace cydevel
 
                 // Bold takes priority over italic. Total rows are bold, district rows italic, and
                 // building rows get the plain styles.
-                row.GetCell(0).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
+                row.GetCell(0).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItalic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
                 // The second column of a plain row is left-aligned, because for building rows it
                 // holds the address text.
-                row.GetCell(1).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4_left);
-                row.GetCell(2).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
-                row.GetCell(3).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
-                row.GetCell(4).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
-                row.GetCell(5).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItallic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
+                row.GetCell(1).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItalic ? cellStyle_format_Border4_i :cellStyle_format_Border4_left);
+                row.GetCell(2).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItalic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
+                row.GetCell(3).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItalic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
+                row.GetCell(4).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItalic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
+                row.GetCell(5).CellStyle = w.isBold ? cellStyle_format_Border4_b : (w.isItalic ? cellStyle_format_Border4_i :cellStyle_format_Border4);
             }
 
             // Colons from the time are replaced because they are not allowed in Windows file
