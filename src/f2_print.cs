@@ -303,7 +303,7 @@ namespace cydevel
                 // A -1 entry is left out of the printed names, as it is in the query list.
                 if (mi.Value == -1) continue;
 
-                ret_val += mi.Name.ToString();
+                ret_val += mi.Name;
                 ret_val += ",";
             }
             // This drops the trailing comma. At least one item must have a value other than -1, or

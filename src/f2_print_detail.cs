@@ -367,7 +367,7 @@ namespace cydevel
                     {
                         // Same formula as the summary rows. The percentage is left at 0 when the
                         // charged amount is zero, which avoids a division by zero.
-                        procent = (decimal.Parse(dr["POSTUPL"].ToString()) / decimal.Parse(dr["NACH_PO_PLANU"].ToString()) * new decimal(100));
+                        procent = (decimal.Parse(dr["POSTUPL"].ToString()) / decimal.Parse(dr["NACH_PO_PLANU"].ToString()) * 100M);
                     }
                     ff.Процент = string.Format("{0:0.00}", procent);
                     ff.isBold = false;
@@ -534,7 +534,7 @@ namespace cydevel
             {
                 if (_i.Value == -1)   
                     continue;
-                _res_string += _i.Name.ToString();
+                _res_string += _i.Name;
                 _res_string += ",";
             }
             _res_string = _res_string.Substring(0, _res_string.Length - 1);

@@ -41,8 +41,7 @@ namespace cydevel
 
         public DataTable ExecSQL_query2(SqlConnection conn, string sql_text)
         {
-            DataTable table = null;
-            table = new DataTable("tmp");
+            DataTable table = new DataTable("tmp");
             using (SqlDataAdapter adapter = new SqlDataAdapter(sql_text, conn))
             {
                 // Timeout is in seconds, so 3600 allows a query to run up to one hour.
@@ -55,10 +54,8 @@ namespace cydevel
         public DataTable ExecSQL_query(string sql_text)
         {
             SqlConnection conn = GetConnectionUdl();
-            DataTable table = null;
-            
             SqlDataAdapter adapter = new SqlDataAdapter(sql_text, conn);
-            table = new DataTable("tmp");
+            DataTable table = new DataTable("tmp");
             try
             {
                 adapter.Fill(table);
@@ -86,8 +83,7 @@ namespace cydevel
                 conn.Close();
             }
             // A query that returns no rows gives null, and so an empty string.
-            string cm_res_str = Convert.ToString(cm_res);
-            return cm_res_str;
+            return Convert.ToString(cm_res);
         }
 
         public void ExecSQL_identity_insert(string sql_text, string sql_text_1, string sql_text_2)
