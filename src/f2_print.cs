@@ -46,7 +46,7 @@ namespace cydevel
             // − 1 day = 29 Feb.
             _lastMonthDay = _firstMonthDay.AddMonths(1).AddDays(-1);
 
-            List<f2_report_entity> list = new List<f2_report_entity>();
+            List<f2_report_entity> excel_rows = new List<f2_report_entity>();
             string cmd_text = string.Empty;
             DataTable dt = null; 
             
@@ -63,7 +63,7 @@ namespace cydevel
                 return;
             }
 
-            List<f2_report_element> _data = new List<f2_report_element>();
+            List<f2_report_element> mo_adm_list = new List<f2_report_element>();
 
             foreach (DataRow r in dt.Rows)
             {
@@ -75,18 +75,18 @@ namespace cydevel
                 _f2_report_item.ADMMOID = r.IsNull("ADMMOID") ? -1 : int.Parse(r["ADMMOID"].ToString());
                 _f2_report_item.ADMNAME = r["ADMNAME"].ToString();
 
-                _data.Add(_f2_report_item);
+                mo_adm_list.Add(_f2_report_item);
             }
 
 
-            List<f2_report_element> _data2 = new List<f2_report_element>();
+            List<f2_report_element> report_rows = new List<f2_report_element>();
             // One row is taken per district. It supplies the district name and id for the outer
             // loop, and its sub-districts are then read from the full list.
-            var mo_grouped = _data.GroupBy(r => r.M_MOID).Select(g => g.First());
+            var mo_grouped = mo_adm_list.GroupBy(r => r.M_MOID).Select(g => g.First());
             foreach (f2_report_element r_outer in mo_grouped)
             {
-                List<f2_report_element> rr_outer = new List<f2_report_element>();
-                foreach (f2_report_element r_inner in _data.Where(_r => _r.M_MOID == r_outer.M_MOID))
+                List<f2_report_element> adm_rows = new List<f2_report_element>();
+                foreach (f2_report_element r_inner in mo_adm_list.Where(_r => _r.M_MOID == r_outer.M_MOID))
                 {
                     f2_report_element _f2_report_item = new f2_report_element();
                     _f2_report_item.M_MOID = r_inner.M_MOID;
@@ -110,68 +110,68 @@ namespace cydevel
                     }
                     _f2_report_item.Calculated = true;
                     _f2_report_item.isBold = false;
-                    rr_outer.Add(_f2_report_item);
+                    adm_rows.Add(_f2_report_item);
                 }
 
                 // The district subtotal is added before its sub-district rows, so in the sheet it
                 // appears above them. It is not marked Calculated, so the grand total does not
                 // count it on top of its sub-districts.
-                f2_report_element _to_add = new f2_report_element();
-                _to_add.Кол_во_МКД = rr_outer.Sum(snr => snr.Кол_во_МКД);
-                _to_add.Общая_площадь_помещений = rr_outer.Sum(snr => snr.Общая_площадь_помещений);
-                _to_add.Сумма_начисленных_взносов = rr_outer.Sum(snr => snr.Сумма_начисленных_взносов);
-                _to_add.Поступление = rr_outer.Sum(snr => snr.Поступление);
-                _to_add.Процент = 0.0m;
-                if (_to_add.Сумма_начисленных_взносов > 0.0m)
+                f2_report_element mo_sum = new f2_report_element();
+                mo_sum.Кол_во_МКД = adm_rows.Sum(snr => snr.Кол_во_МКД);
+                mo_sum.Общая_площадь_помещений = adm_rows.Sum(snr => snr.Общая_площадь_помещений);
+                mo_sum.Сумма_начисленных_взносов = adm_rows.Sum(snr => snr.Сумма_начисленных_взносов);
+                mo_sum.Поступление = adm_rows.Sum(snr => snr.Поступление);
+                mo_sum.Процент = 0.0m;
+                if (mo_sum.Сумма_начисленных_взносов > 0.0m)
                 {
-                    _to_add.Процент = _to_add.Поступление * 100 / _to_add.Сумма_начисленных_взносов;
+                    mo_sum.Процент = mo_sum.Поступление * 100 / mo_sum.Сумма_начисленных_взносов;
                 }
-                _to_add.MONAME = r_outer.MONAME;
-                _to_add.isBold = true;
-                _data2.Add(_to_add);
+                mo_sum.MONAME = r_outer.MONAME;
+                mo_sum.isBold = true;
+                report_rows.Add(mo_sum);
 
                 // A district with a single sub-district of the same name prints only the subtotal
                 // row. That row is then marked Calculated so the grand total still includes its
                 // figures. A differently named single sub-district is printed under the subtotal
                 // as usual.
-                if (rr_outer.Count == 1)
+                if (adm_rows.Count == 1)
                 {
-                    if (r_outer.MONAME != rr_outer[0].ADMNAME)
+                    if (r_outer.MONAME != adm_rows[0].ADMNAME)
                     {
-                        rr_outer[0].MONAME = rr_outer[0].ADMNAME;
-                        _data2.Add(rr_outer[0]);
+                        adm_rows[0].MONAME = adm_rows[0].ADMNAME;
+                        report_rows.Add(adm_rows[0]);
                     }
-                    else { _data2.Last().Calculated = true; }
+                    else { report_rows.Last().Calculated = true; }
                 }
                 else
                 {
-                    foreach (f2_report_element dtr in rr_outer)
+                    foreach (f2_report_element dtr in adm_rows)
                     {
                         dtr.MONAME = dtr.ADMNAME;
-                        _data2.Add(dtr);
+                        report_rows.Add(dtr);
                     }
                 }
 
 
             }
-            f2_report_element _to_add2 = new f2_report_element();
+            f2_report_element itog = new f2_report_element();
             // The grand total sums only rows marked Calculated. These are the sub-district rows
             // plus any subtotal that stands in for a same-named single sub-district, so no
             // building is counted twice.
-            _to_add2.Кол_во_МКД = _data2.Where(i => i.Calculated).Sum(snr => snr.Кол_во_МКД);
-            _to_add2.Общая_площадь_помещений = _data2.Where(i => i.Calculated).Sum(snr => snr.Общая_площадь_помещений);
-            _to_add2.Сумма_начисленных_взносов = _data2.Where(i => i.Calculated).Sum(snr => snr.Сумма_начисленных_взносов);
-            _to_add2.Поступление = _data2.Where(i => i.Calculated).Sum(snr => snr.Поступление);
-            _to_add2.Процент = 0.0m;
-            if (_to_add2.Сумма_начисленных_взносов > 0.0m)
+            itog.Кол_во_МКД = report_rows.Where(i => i.Calculated).Sum(snr => snr.Кол_во_МКД);
+            itog.Общая_площадь_помещений = report_rows.Where(i => i.Calculated).Sum(snr => snr.Общая_площадь_помещений);
+            itog.Сумма_начисленных_взносов = report_rows.Where(i => i.Calculated).Sum(snr => snr.Сумма_начисленных_взносов);
+            itog.Поступление = report_rows.Where(i => i.Calculated).Sum(snr => snr.Поступление);
+            itog.Процент = 0.0m;
+            if (itog.Сумма_начисленных_взносов > 0.0m)
             {
-                _to_add2.Процент = _to_add2.Поступление * 100 / _to_add2.Сумма_начисленных_взносов;
+                itog.Процент = itog.Поступление * 100 / itog.Сумма_начисленных_взносов;
             }
-            _to_add2.MONAME = "Итого";
-            _to_add2.isBold = true;
-            _data2.Add(_to_add2);
+            itog.MONAME = "Итого";
+            itog.isBold = true;
+            report_rows.Add(itog);
 
-            foreach (f2_report_element r in _data2)
+            foreach (f2_report_element r in report_rows)
             {
                 f2_report_entity _f2_report_entry = new f2_report_entity();
                 _f2_report_entry.Район = r.MONAME;
@@ -190,7 +190,7 @@ namespace cydevel
                 if ((_zero_row_control == true) && ((r.Сумма_начисленных_взносов + r.Поступление) == 0.0m))
                 {
                 }
-                else list.Add(_f2_report_entry);
+                else excel_rows.Add(_f2_report_entry);
             }
 
 
@@ -252,7 +252,7 @@ namespace cydevel
             int rn = 0;
             int headerRowsOffset = 3;
 
-            foreach (f2_report_entity r in list)
+            foreach (f2_report_entity r in excel_rows)
             {
                 rn++;
                 // Data starts on sheet row index 4, because rn is raised before use. Rows 1 and 2
